@@ -14,8 +14,8 @@ namespace Sage.Data.Pervasive
 			get { return base.ConnectionString; }
 			set
 			{
-				DbConnectionStringBuilder given = new DbConnectionStringBuilder { ConnectionString = value };
-				base.ConnectionString = string.IsNullOrEmpty(value) ? value : "Data Source=" + given["dbq"] + "\\master.jcm";
+				base.ConnectionString = string.IsNullOrEmpty(value) ? value
+					: "Data Source=" + new DbConnectionStringBuilder { ConnectionString = value }["dbq"] + "\\master.jcm";
 			}
 		}
 
