@@ -143,8 +143,8 @@ namespace Sage.CRE.Business.JC.Desktop
                             if (File.Exists(@"" + DataFolder + "\\master.jcm"))
                             {
                                 //determine if Job Cost is using Sub-Contract Commitment CO's
-                                IDbConnection connection;
-                                connection = new tsDbConnection();
+                                // Disposed when this block is left, also when a read throws.
+                                using IDbConnection connection = new tsDbConnection();
                                 // UserID and Password are placed into the connection string
                                 // unchanged, and null values become empty text.
                                 connection.ConnectionString = string.Format("provider=Accounting Data;dbq={0};uid={1};pwd={2};do_compatibility_check=true;",
@@ -188,13 +188,14 @@ namespace Sage.CRE.Business.JC.Desktop
                                                 value = false;
                                             }
                                             // Tables and commands are disposed only on the success
-                                            // path; an exception skips Close and Dispose.
+                                            // path; on an exception the using above still disposes the connection.
                                             dtable2.Dispose();
                                         }
                                         commandTest2.Dispose();
                                     }
                                     dtable.Dispose();
                                 }
+                                commandTest.Dispose();
                                 returnedData.Dispose();
                                 connection.Close();
                                 connection.Dispose();

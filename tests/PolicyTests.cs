@@ -81,6 +81,9 @@ public class PolicyTests
 		string warnings = Warnings(policy.ApplyTaskPolicy);
 		Assert.Contains("Unable to read data from Job Cost master file.\nSQLite Error", warnings);
 		Assert.Equal(On, shell.PolicyDescription);
+		// The failed read closes its connection: once the pool is cleared, no handle to the file is left.
+		SqliteConnection.ClearAllPools();
+		Assert.DoesNotContain(Directory.GetFiles("/proc/self/fd"), fd => File.ResolveLinkTarget(fd, false)?.FullName == folder + "\\master.jcm");
 	}
 
 	[Fact]
