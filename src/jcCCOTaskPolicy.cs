@@ -137,10 +137,10 @@ namespace Sage.CRE.Business.JC.Desktop
 					{
 						// Missing PJ files leave value true, so the policy stays on unless both
 						// files exist and a later check turns it off.
-						if (File.Exists(@"" + DataFolder + "\\master.pjm") &&
-						    File.Exists(@"" + DataFolder + "\\document.pjd"))
+						if (File.Exists(DataFolder + "\\master.pjm") &&
+						    File.Exists(DataFolder + "\\document.pjd"))
                         {
-                            if (File.Exists(@"" + DataFolder + "\\master.jcm"))
+                            if (File.Exists(DataFolder + "\\master.jcm"))
                             {
                                 //determine if Job Cost is using Sub-Contract Commitment CO's
                                 // Disposed when this block is left, also when a read throws.
